@@ -200,7 +200,7 @@ namespace HDRLightStudio5Connection3dsMax
 
         protected virtual bool IsQuadraticFalloffPropertyValid()
         {
-            if ( !SupportsQuadraticFalloff() && (eFalloff == eHDRLSLightFalloff.eHDRLSLightFalloff_Quadratic) )
+            if ( !SupportsQuadraticFalloff() && (eFalloff == eHDRLSLightFalloff.HDRLS_LF_QUADRATIC) )
                 return false;
 
             return true;
@@ -213,7 +213,7 @@ namespace HDRLightStudio5Connection3dsMax
 
         protected virtual bool IsConstantFalloffPropertyValid()
         {
-            if ( !SupportsConstantFalloff() && (eFalloff == eHDRLSLightFalloff.eHDRLSLightFalloff_Constant) )
+            if ( !SupportsConstantFalloff() && (eFalloff == eHDRLSLightFalloff.HDRLS_LF_CONSTANT) )
                 return false;
 
             return true;

@@ -205,7 +205,7 @@ namespace HDRLightStudio5Connection3dsMax
       protected override bool UpdateNodeTexture()
       {
         // Only lat-long RGBE data is accepted; any other format makes the update fail.
-        if (HDRLightStudio5.eHDRLSLightImageDataFormat.eHDRLSLightImageDataFormatLatLongRGBE != eDataFormat)
+        if (HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LIDF_RGB_8BIT_AAA_TIFF_PAIR != eDataFormat)
           return false;
 
         if (null == SceneNode)

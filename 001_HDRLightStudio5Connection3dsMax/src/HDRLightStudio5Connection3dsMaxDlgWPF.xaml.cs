@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using HDRLS5Connection.NET;
 
 namespace HDRLightStudio5Connection3dsMax
 {
@@ -224,7 +223,7 @@ namespace HDRLightStudio5Connection3dsMax
         private void bnStartLive_Click(object sender, RoutedEventArgs e)
         {
             HDRLightStudio5.eDllReturn eRet = Hdrls3dsMaxPlugin.StartHdrLightStudio();
-            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_RET_SUCCESS)
+            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_OK)
                 return;
 
             bnShow_Click(sender, e);
@@ -238,7 +237,7 @@ namespace HDRLightStudio5Connection3dsMax
             // state the stop actually left.
             HDRLightStudio5.eDllReturn eRet = Hdrls3dsMaxPlugin.StopHdrLightstudio();
             DisplayCurrentStatusInGui();
-            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_RET_SUCCESS)
+            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_OK)
             {
                 string strErr = "Failed to shutdown HDR Light Studio 5 interface" + System.Environment.NewLine + "Error returned: " + Hdrls3dsMaxPlugin.GetErrorDescription(eRet);
                 MessageBox.Show(strErr, "HDR Light Studio 5 Connection", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -252,7 +251,7 @@ namespace HDRLightStudio5Connection3dsMax
             // dialog.
             Hdrls3dsMaxPlugin.SyncHostRenderer();
             DisplayCurrentStatusInGui();
-            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_RET_SUCCESS)
+            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_OK)
             {
                 string strErr = "Failed to show HDR Light Studio 5 Interface" + System.Environment.NewLine + "Error returned: " + Hdrls3dsMaxPlugin.GetErrorDescription(eRet);
                 MessageBox.Show(strErr, "HDR Light Studio 5 Connection", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -262,7 +261,7 @@ namespace HDRLightStudio5Connection3dsMax
         {
             HDRLightStudio5.eDllReturn eRet = Hdrls3dsMaxPlugin.HideHdrLightStudio();
             DisplayCurrentStatusInGui();
-            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_RET_SUCCESS)
+            if (eRet != HDRLightStudio5.eDllReturn.HDRLS_OK)
             {
                 string strErr = "Failed to hide HDR Light Studio 5 Interface" + System.Environment.NewLine + "Error returned: " + Hdrls3dsMaxPlugin.GetErrorDescription(eRet);
                 MessageBox.Show(strErr, "HDR Light Studio 5 Connection", MessageBoxButton.OK, MessageBoxImage.Error);

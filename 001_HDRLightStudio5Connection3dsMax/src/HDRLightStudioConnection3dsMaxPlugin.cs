@@ -365,14 +365,14 @@ namespace HDRLightStudio5Connection3dsMax
         public eDllReturn SetRendererSettings()
         {
             if (!HdrlsInitialised)
-                return eDllReturn.NotInitialised;
+                return eDllReturn.HDRLS_NOT_INTIALISED;
 
             if (CurrentRenderer == null)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             string strSettings = CurrentRenderer.RendererSettings;
             if (strSettings == null || strSettings.Length == 0)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             return HDRLightStudio5Connection.MessageSET_SETTINGS(strSettings);
         }
@@ -649,18 +649,18 @@ namespace HDRLightStudio5Connection3dsMax
             // The first argument is a combined flag value passed as given to the connection
             // library; the host string and build date identify this connection to the editor.
             eDllReturn eReturn = HDRLightStudio5Connection.MessageINIT_EX(4 + 8 + 2 + 1, hostString, buildDate);
-            if (eReturn != eDllReturn.Success)
+            if (eReturn != eDllReturn.HDRLS_OK)
             {
                 // failed to start
-                if (eReturn == eDllReturn.NotInitialised)
+                if (eReturn == eDllReturn.HDRLS_NOT_INTIALISED)
                     MessageBox.Show("Unable to Start. Failed to locate HDR Light Studio.\nPlease ensure that it is correctly installed.",
                         "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                else if (eReturn == eDllReturn.UnsupportedHdrlsVersion)
+                else if (eReturn == eDllReturn.HDRLS_UNSUPPORTED_VERSION)
                     MessageBox.Show("This plug-in connection (" + buildDate + ") is for a newer version of HDR Light Studio. See www.vendor.example/support for plug-in compatibility.",
                         "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                else if (eReturn == eDllReturn.AlreadyConnected)
+                else if (eReturn == eDllReturn.HDRLS_ANOTHER_HOST_CONNECTION_DETECTED)
                     MessageBox.Show("Unable to Start.\nHDR Light Studio is already using another Connection.");
-                else if (eReturn == eDllReturn.CannotStartProcess)
+                else if (eReturn == eDllReturn.HDRLS_CANNOT_START_PROCESS)
                     MessageBox.Show("Failed to start HDR Light Studio.\nPlease ensure that you have the latest version installed.\n\n[Unable to locate executable]",
                         "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 else
@@ -690,7 +690,7 @@ namespace HDRLightStudio5Connection3dsMax
                     "live_tempdir" + "," + strEnvVal +
                     "</HDRLSSetting>" +
                     "</HDRLSSettings>";
-                    if (HDRLightStudio5Connection.MessageSET_SETTINGS(strSettings) != eDllReturn.Success)
+                    if (HDRLightStudio5Connection.MessageSET_SETTINGS(strSettings) != eDllReturn.HDRLS_OK)
                         MessageBox.Show("Error initializing custom settings [" + eReturn.ToString() + "]",
                             "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -702,7 +702,7 @@ namespace HDRLightStudio5Connection3dsMax
                 "supports_arealights" + "," + "true" +
                 "</HDRLSSetting>" +
                 "</HDRLSSettings>";
-                if (HDRLightStudio5Connection.MessageSET_SETTINGS(strInitSettings) != eDllReturn.Success)
+                if (HDRLightStudio5Connection.MessageSET_SETTINGS(strInitSettings) != eDllReturn.HDRLS_OK)
                     MessageBox.Show("Error initializing custom settings [" + eReturn.ToString() + "]",
                         "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
@@ -719,7 +719,7 @@ namespace HDRLightStudio5Connection3dsMax
             // Only a visible editor is stopped; after a hide, shutdown returns NotInitialised
             // without sending an exit.
             if (!HdrlsVisible)
-                return eDllReturn.NotInitialised;
+                return eDllReturn.HDRLS_NOT_INTIALISED;
 
             StopHDRLSCallbacks();
 
@@ -729,8 +729,8 @@ namespace HDRLightStudio5Connection3dsMax
             eDllReturn iResult = HDRLightStudio5Connection.MessageEXIT();
             // Both flags drop to false only when the exit message succeeds, so a failed exit still
             // counts as running and can be retried.
-            HdrlsVisible = ((bWasHdrlsVisible) && (iResult != eDllReturn.Success)) ? true : false;
-            HdrlsInitialised = ((bWasHdrlsInitialised) && (iResult != eDllReturn.Success)) ? true : false;
+            HdrlsVisible = ((bWasHdrlsVisible) && (iResult != eDllReturn.HDRLS_OK)) ? true : false;
+            HdrlsInitialised = ((bWasHdrlsInitialised) && (iResult != eDllReturn.HDRLS_OK)) ? true : false;
 
             return iResult;
         }
@@ -740,7 +740,7 @@ namespace HDRLightStudio5Connection3dsMax
             eDllReturn iResult = HDRLightStudio5Connection.MessageSHOW();
             // Visibility follows the result directly, so a failed show marks the editor as not
             // visible.
-            HdrlsVisible = (iResult == eDllReturn.Success) ? true : false;
+            HdrlsVisible = (iResult == eDllReturn.HDRLS_OK) ? true : false;
             return iResult;
         }
 
@@ -752,7 +752,7 @@ namespace HDRLightStudio5Connection3dsMax
             LastLoadedXml = null;
             // Visibility is cleared only on a successful hide; a failed hide keeps the previous
             // state.
-            HdrlsVisible = ((bWasHdrlsVisible) && (eResult != eDllReturn.Success)) ? true : false;
+            HdrlsVisible = ((bWasHdrlsVisible) && (eResult != eDllReturn.HDRLS_OK)) ? true : false;
             return eResult;
         }
 
@@ -765,35 +765,35 @@ namespace HDRLightStudio5Connection3dsMax
             string strRetVal = "<unhandled error code>";
             switch (retVal)
             {
-                case eDllReturn.Success: strRetVal = "Success"; break;
-                case eDllReturn.Failed: strRetVal = "Failed"; break;
-                case eDllReturn.NotInitialised: strRetVal = "Not Initialised"; break;
-                case eDllReturn.NoInterface: strRetVal = "No interface"; break;
-                case eDllReturn.ParameterError: strRetVal = "Parameter error"; break;
-                case eDllReturn.StringTooLong: strRetVal = "String too long"; break;
-                case eDllReturn.BufferTooShort: strRetVal = "Buffer too short"; break;
-                case eDllReturn.UnsupportedHdrlsVersion: strRetVal = "Unsupported HDR Light Studio version"; break;
-                case eDllReturn.OutOfMemory: strRetVal = "Out of memory"; break;
-                case eDllReturn.UnrecognisedCommsMessage: strRetVal = "Unrecognised comms message"; break;
-                case eDllReturn.CriticalInternalError: strRetVal = "*** Critical Internal Error ***"; break;
-                case eDllReturn.BadSettings: strRetVal = "Bad settings"; break;
-                case eDllReturn.CannotPerformFunctionInThisMode: strRetVal = "Cannot perform function now"; break;
-                case eDllReturn.AppIsUnlicensed: strRetVal = "HDR Light Studio 5 is unlicensed"; break;
-                case eDllReturn.FileNotFound: strRetVal = "File not found"; break;
-                case eDllReturn.InvalidFileFormat: strRetVal = "Invalid file format"; break;
-                case eDllReturn.CommsTimeout: strRetVal = "Communication timeout"; break;
-                case eDllReturn.AssetInvalidFormat: strRetVal = "Invalid project asset"; break;
-                case eDllReturn.AssetCouldNotLoad: strRetVal = "Failed to load asset"; break;
-                case eDllReturn.NoNodeSelected: strRetVal = "No node selected"; break;
-                case eDllReturn.NoCommunications: strRetVal = "No communications"; break;
-                case eDllReturn.BadCommsReply: strRetVal = "Bad communication reply"; break;
-                case eDllReturn.CommunicationError: strRetVal = "Communication error"; break;
-                case eDllReturn.CannotStartProcess: strRetVal = "Cannot start process"; break;
-                case eDllReturn.AlreadyInitialised: strRetVal = "Already initialised"; break;
-                case eDllReturn.UnknownHostRendererCombo: strRetVal = "Unknown host/renderer combination"; break;
-                case eDllReturn.ProcessWasNotRunning: strRetVal = "Process not running"; break;
-                case eDllReturn.UnknownCameraType: strRetVal = "Unknown camera"; break;
-                case eDllReturn.UnknownError: strRetVal = "Unknown Error"; break;
+                case eDllReturn.HDRLS_OK: strRetVal = "Success"; break;
+                case eDllReturn.HDRLS_FAILED: strRetVal = "Failed"; break;
+                case eDllReturn.HDRLS_NOT_INTIALISED: strRetVal = "Not Initialised"; break;
+                case eDllReturn.HDRLS_NO_INTERFACE: strRetVal = "No interface"; break;
+                case eDllReturn.HDRLS_PARAM_ERROR: strRetVal = "Parameter error"; break;
+                case eDllReturn.HDRLS_STRING_TOO_LONG: strRetVal = "String too long"; break;
+                case eDllReturn.HDRLS_BUFFER_TOO_SHORT: strRetVal = "Buffer too short"; break;
+                case eDllReturn.HDRLS_UNSUPPORTED_VERSION: strRetVal = "Unsupported HDR Light Studio version"; break;
+                case eDllReturn.HDRLS_OUTOFMEMORY: strRetVal = "Out of memory"; break;
+                case eDllReturn.HDRLS_UNKNOWN_MESSAGE: strRetVal = "Unrecognised comms message"; break;
+                case eDllReturn.HDRLS_CRITICAL_INTERNAL_ERR: strRetVal = "*** Critical Internal Error ***"; break;
+                case eDllReturn.HDRLS_BAD_SETTINGS: strRetVal = "Bad settings"; break;
+                case eDllReturn.HDRLS_CANNOT_DO_FUNCTION_NOW: strRetVal = "Cannot perform function now"; break;
+                case eDllReturn.HDRLS_UNLICENSED: strRetVal = "HDR Light Studio 5 is unlicensed"; break;
+                case eDllReturn.HDRLS_FILE_NOT_FOUND: strRetVal = "File not found"; break;
+                case eDllReturn.HDRLS_INVALID_FILE_FORMAT: strRetVal = "Invalid file format"; break;
+                case eDllReturn.HDRLS_COMMS_TIMEOUT: strRetVal = "Communication timeout"; break;
+                case eDllReturn.HDRLS_INVALID_PROJECT_ASSET: strRetVal = "Invalid project asset"; break;
+                case eDllReturn.HDRLS_FAILED_TO_LOAD_ASSET: strRetVal = "Failed to load asset"; break;
+                case eDllReturn.HDRLS_NO_NODE_SELECTED: strRetVal = "No node selected"; break;
+                case eDllReturn.HDRLS_NO_COMMS: strRetVal = "No communications"; break;
+                case eDllReturn.HDRLS_BAD_COMMS_REPLY: strRetVal = "Bad communication reply"; break;
+                case eDllReturn.HDRLS_COMMS_ERROR: strRetVal = "Communication error"; break;
+                case eDllReturn.HDRLS_CANNOT_START_PROCESS: strRetVal = "Cannot start process"; break;
+                case eDllReturn.HDRLS_ALREADY_INITIALISED: strRetVal = "Already initialised"; break;
+                case eDllReturn.HDRLS_UNKNOWN_HOSTRENDERER: strRetVal = "Unknown host/renderer combination"; break;
+                case eDllReturn.HDRLS_PROCESS_NOT_RUNNING: strRetVal = "Process not running"; break;
+                case eDllReturn.HDRLS_UNKNOWN_CAMERA: strRetVal = "Unknown camera"; break;
+                case eDllReturn.HDRLS_UNKNOWN_ERROR: strRetVal = "Unknown Error"; break;
             }
             return strRetVal;
         }
@@ -806,7 +806,7 @@ namespace HDRLightStudio5Connection3dsMax
         {
             string strProjectXmlData = "";
             eDllReturn iSaveResult = HDRLightStudio5Connection.MessageSAVE_PROJECT(out strProjectXmlData);
-            if (iSaveResult != eDllReturn.Success)
+            if (iSaveResult != eDllReturn.HDRLS_OK)
                 return false;
 
             bool bOk = ProjectData.AddProjectDataFromHook(hook, strProjectXmlData);
@@ -846,10 +846,10 @@ namespace HDRLightStudio5Connection3dsMax
                 CurrentRenderer.SetLoadingProject();
 
             eDllReturn eLoadResult = HDRLightStudio5Connection.MessageLOAD_PROJECT(strProjectXmlData);
-            if (eLoadResult == eDllReturn.Success)
+            if (eLoadResult == eDllReturn.HDRLS_OK)
                 LastLoadedXml = strProjectXmlData;
 
-            return eLoadResult == eDllReturn.Success;
+            return eLoadResult == eDllReturn.HDRLS_OK;
         }
 
         void WriteProjectDataToMax()
@@ -1165,23 +1165,23 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LiveUpdateFileEvent(string rstrFilename)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             UpdateEnvironmentMapDelegate cDelegate = new UpdateEnvironmentMapDelegate(UpdateEnvironmentMap);
             object[] cParams = new object[1] { rstrFilename };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParams);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
         eDllReturn EnvMapUpdateEvent(string rstrFilename)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             UpdateEnvironmentMapDelegate cDelegate = new UpdateEnvironmentMapDelegate(UpdateEnvironmentMap);
             object[] cParams = new object[1] { rstrFilename };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParams);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1194,11 +1194,11 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LoadCompleteEvent()
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LoadCompleteDelegate cDelegate = new LoadCompleteDelegate(LoadComplete);
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, null);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
         void HideClose()
@@ -1213,11 +1213,11 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn HideCloseEvent()
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             HideCloseDelegate cDelegate = new HideCloseDelegate(HideClose);
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, null);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1252,12 +1252,12 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LightCreatedEvent(CHDRLSLightCreated cLightCreated)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LightCreatedDelegate cDelegate = new LightCreatedDelegate(LightCreated);
             object[] cParam = new object[1] { cLightCreated };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParam);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1277,12 +1277,12 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LightDeletedEvent(CHDRLSLightDeleted cLightDeleted)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LightDeletedDelegate cDelegate = new LightDeletedDelegate(LightDeleted);
             object[] cParam = new object[1] { cLightDeleted };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParam);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1298,12 +1298,12 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LightTransformedEvent(CHDRLSLightTransformed cLightTransformed)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LightTransformedDelegate cDelegate = new LightTransformedDelegate(LightTransformed);
             object[] cParam = new object[1] { cLightTransformed };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParam);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1321,12 +1321,12 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LightPropertiesEvent(CHDRLSLightProperties cLightProperties)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LightPropertiesDelegate cDelegate = new LightPropertiesDelegate(LightProperties);
             object[] cParam = new object[1] { cLightProperties };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParam);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1342,12 +1342,12 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LightLiveUpdateFileEvent(CHDRLSLightUpdateFiles cLightUpdateFiles)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LightLiveUpdateFileDelegate cDelegate = new LightLiveUpdateFileDelegate(LightLiveUpdateFile);
             object[] cParam = new object[1] { cLightUpdateFiles };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParam);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1363,12 +1363,12 @@ namespace HDRLightStudio5Connection3dsMax
         eDllReturn LightProductionUpdateFileEvent(CHDRLSLightUpdateFiles cLightUpdateFiles)
         {
             if (HdrlsLiveDlg == null || !HdrlsLiveDlg.LoadedAndReady)
-                return eDllReturn.Failed;
+                return eDllReturn.HDRLS_FAILED;
 
             LightProductionUpdateFileDelegate cDelegate = new LightProductionUpdateFileDelegate(LightProductionUpdateFile);
             object[] cParam = new object[1] { cLightUpdateFiles };
             HdrlsLiveDlg.MarshallDelegateToMainThread(cDelegate, cParam);
-            return eDllReturn.Success;
+            return eDllReturn.HDRLS_OK;
         }
 
 
@@ -1427,7 +1427,7 @@ namespace HDRLightStudio5Connection3dsMax
 
                 // now load it into HDRLS with the associated area lights
                 eDllReturn eResult = HDRLightStudio5Connection.MessageLOAD_SCENE(strExportFileName, bTemporaryFile);
-                if (eResult != eDllReturn.Success)
+                if (eResult != eDllReturn.HDRLS_OK)
                 {
                     strErrorMessage = "Failed to load scene into HDR Light Studio 5" + Environment.NewLine + "Error returned: " + GetErrorDescription(eResult);
                     return false;
@@ -1435,7 +1435,7 @@ namespace HDRLightStudio5Connection3dsMax
 
                 // then select the required camera
                 eResult = HDRLightStudio5Connection.MessageSELECT_SCENE_FILE_CAMERA(curCameraName);
-                if (eResult != eDllReturn.Success)
+                if (eResult != eDllReturn.HDRLS_OK)
                 {
                     strErrorMessage = "Failed to select camera" + Environment.NewLine + "Error returned: " + GetErrorDescription(eResult);
                     return false;
@@ -1542,14 +1542,14 @@ namespace HDRLightStudio5Connection3dsMax
         public void SetProxyImageFormat( eProxyFormat eFormat )
         {
             eDllReturn eResult = HDRLightStudio5Connection.MessageSET_PROXY_FORMAT( eFormat );
-            if (eResult != eDllReturn.Success)
+            if (eResult != eDllReturn.HDRLS_OK)
             {
                 // Only EXR and HDR have names; any other format shows "<Unknown>" in the error.
                 string strFormat = "<Unknown>";
                 switch (eFormat)
                 {
-                    case eProxyFormat.Exr: strFormat = "EXR"; break;
-                    case eProxyFormat.Hdr: strFormat = "HDR"; break;
+                    case eProxyFormat.HDRLS_PF_EXR: strFormat = "EXR"; break;
+                    case eProxyFormat.HDRLS_PF_HDR: strFormat = "HDR"; break;
                 }
                 string strMessage = "Failed to set proxy image format to " + strFormat + Environment.NewLine;
                 strMessage += "Error returned: " + GetErrorDescription(eResult);

@@ -386,15 +386,15 @@ namespace HDRLightStudio5Connection3dsMax
       switch( this.LightPaintState)
 			{
         case LightPaintState.Reflection:
-          lightPaintInput.eLPOperation = HDRLightStudio5.eHDRLSLightPaintOperation.eLightPaintTransformRotate;
+          lightPaintInput.eLPOperation = HDRLightStudio5.eHDRLSLightPaintOperation.HDRLS_LPO_REFLECTION;
           break;
 
         case LightPaintState.Illumination:
-          lightPaintInput.eLPOperation = HDRLightStudio5.eHDRLSLightPaintOperation.eLightPaintTransformTranslate;
+          lightPaintInput.eLPOperation = HDRLightStudio5.eHDRLSLightPaintOperation.HDRLS_LPO_ILLUMINATION;
           break;
 
         case LightPaintState.Rim:
-          lightPaintInput.eLPOperation = HDRLightStudio5.eHDRLSLightPaintOperation.eLightPaintTransformScale;
+          lightPaintInput.eLPOperation = HDRLightStudio5.eHDRLSLightPaintOperation.HDRLS_LPO_RIM;
           break;
 
         default:
@@ -425,9 +425,9 @@ namespace HDRLightStudio5Connection3dsMax
       // Any failure other than no selected light is reported as a lost connection.
       HDRLightStudio5.eDllReturn lError = HDRLightStudio5.HDRLightStudio5Connection.MessageLIGHTPAINT( lightPaintInput ); // send data over
 
-      if( lError != HDRLightStudio5.eDllReturn.eErrorNone )
+      if( lError != HDRLightStudio5.eDllReturn.HDRLS_OK )
 			{
-        if( lError == HDRLightStudio5.eDllReturn.eErrorLightPaintCurrentIlluminationNotSelectedByUser)
+        if( lError == HDRLightStudio5.eDllReturn.HDRLS_NO_NODE_SELECTED)
 				{
           MessageBox.Show( "No node is currently selected in HDR Light Studio 5 for LightPaint to position.", "No Node Selected", MessageBoxButton.OK );
 				}

@@ -245,7 +245,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
         /// </summary>
         protected override bool UpdateNodeTexture()
         {
-            if ( eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LIGHT_DATA_FORMAT_ST )
+            if ( eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LIDF_RGB_AAA_PAIR )
             {
                 return false;
             }

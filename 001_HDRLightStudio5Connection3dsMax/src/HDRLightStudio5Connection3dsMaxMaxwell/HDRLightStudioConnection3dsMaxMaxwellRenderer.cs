@@ -504,11 +504,15 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxMaxwell
             // parameterised/rigged lighting system not supported.
             return true;
         }
+        private static void HDRLS_TRACE(string strMessage)
+        {
+            System.Diagnostics.Trace.WriteLine(strMessage);
+        }
         protected override bool UpdateNodeTexture()
         {
             // Only planar half-float EXR data is accepted, matching the area_light_format setting
             // above.
-            if (eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.eHDRLS_EXRHALFPLANAR)
+            if (eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LIDF_RGB_AAA_PAIR)
             {
                 // unsupported data format.
                 return false;

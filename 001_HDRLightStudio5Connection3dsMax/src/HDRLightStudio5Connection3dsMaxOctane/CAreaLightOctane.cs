@@ -331,7 +331,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxOctane
 		protected override bool UpdateNodeTexture()
 		{
 			//First ensure we have a valid file to load
-			if (base.eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LID_EXR_Image)
+			if (base.eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LIDF_RGBA)
 				return false;
 
 			if (this.SceneNode == null)

@@ -4,8 +4,6 @@ using System.Linq;
 
 namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxVRay
 {
-    using HDRLightStudio5 = HDRLightStudio.HDRLightStudio5;
-
     /// <summary>
     /// VRay renderer class for generating and controlling an Area Light
     /// </summary>
@@ -150,10 +148,10 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxVRay
             // change and returns false.
             switch (eFalloff)
             {
-                case HDRLightStudio5.eHDRLSLightFalloff.QUADRATIC:
+                case HDRLightStudio5.eHDRLSLightFalloff.HDRLS_LF_QUADRATIC:
                     strScript += "false;";
                     break;
-                case HDRLightStudio5.eHDRLSLightFalloff.CONSTANT:
+                case HDRLightStudio5.eHDRLSLightFalloff.HDRLS_LF_CONSTANT:
                     strScript += "true;";
                     break;
                 default:
@@ -193,7 +191,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxVRay
         {
             // Only 32-bit EXR data is accepted, which matches the exr setting in
             // m_strVRaySettings.
-            if (eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.FORMAT_32B_EXR)
+            if (eDataFormat != HDRLightStudio5.eHDRLSLightImageDataFormat.HDRLS_LIDF_PREMULT_RGBA)
                 return false;
 
             if (SceneNode == null)
