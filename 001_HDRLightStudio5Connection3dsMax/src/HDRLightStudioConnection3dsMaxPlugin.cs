@@ -690,8 +690,9 @@ namespace HDRLightStudio5Connection3dsMax
                     "live_tempdir" + "," + strEnvVal +
                     "</HDRLSSetting>" +
                     "</HDRLSSettings>";
-                    if (HDRLightStudio5Connection.MessageSET_SETTINGS(strSettings) != eDllReturn.HDRLS_OK)
-                        MessageBox.Show("Error initializing custom settings [" + eReturn.ToString() + "]",
+                    eDllReturn eTempDirReturn = HDRLightStudio5Connection.MessageSET_SETTINGS(strSettings);
+                    if (eTempDirReturn != eDllReturn.HDRLS_OK)
+                        MessageBox.Show("Error initializing custom settings [" + eTempDirReturn.ToString() + "]",
                             "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
@@ -702,8 +703,9 @@ namespace HDRLightStudio5Connection3dsMax
                 "supports_arealights" + "," + "true" +
                 "</HDRLSSetting>" +
                 "</HDRLSSettings>";
-                if (HDRLightStudio5Connection.MessageSET_SETTINGS(strInitSettings) != eDllReturn.HDRLS_OK)
-                    MessageBox.Show("Error initializing custom settings [" + eReturn.ToString() + "]",
+                eDllReturn eAreaLightsReturn = HDRLightStudio5Connection.MessageSET_SETTINGS(strInitSettings);
+                if (eAreaLightsReturn != eDllReturn.HDRLS_OK)
+                    MessageBox.Show("Error initializing custom settings [" + eAreaLightsReturn.ToString() + "]",
                         "HDR Light Studio 5 Connection", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                 // Renderer settings are sent last so the editor already knows about area light

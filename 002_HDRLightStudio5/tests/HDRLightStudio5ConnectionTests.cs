@@ -33,44 +33,37 @@ namespace HDRLightStudio5.Tests
             Assert.Contains("host=3dsMax2017 build=2016.1208", EditorUser.State);
         }
 
-        [Fact]
-        public void ShowAndHideTheEditor_HideReportsHideClose()
+        static int HideClosesDuring(Action action)
         {
             int nHideCloses = 0;
             NotifFunc_HideClose fHideClose = () => { ++nHideCloses; return OK; };
             HDRLightStudio5Connection.NotifFunc_HideClose += fHideClose;
             try
             {
-                Assert.Equal(OK, HDRLightStudio5Connection.MessageSHOW());
-                Assert.Contains("shown=1", EditorUser.State);
-                Assert.Equal(0, nHideCloses);
-
-                Assert.Equal(OK, HDRLightStudio5Connection.MessageHIDE());
-                Assert.Contains("started=1 shown=0", EditorUser.State);
-                Assert.Equal(1, nHideCloses);
+                action();
             }
             finally
             {
                 HDRLightStudio5Connection.NotifFunc_HideClose -= fHideClose;
             }
+            return nHideCloses;
+        }
+
+        [Fact]
+        public void ShowAndHideTheEditor_HideReportsHideClose()
+        {
+            Assert.Equal(0, HideClosesDuring(() => Assert.Equal(OK, HDRLightStudio5Connection.MessageSHOW())));
+            Assert.Contains("shown=1", EditorUser.State);
+
+            Assert.Equal(1, HideClosesDuring(() => Assert.Equal(OK, HDRLightStudio5Connection.MessageHIDE())));
+            Assert.Contains("started=1 shown=0", EditorUser.State);
         }
 
         [Fact]
         public void ExitClosesTheEditor_AndReportsHideClose()
         {
-            int nHideCloses = 0;
-            NotifFunc_HideClose fHideClose = () => { ++nHideCloses; return OK; };
-            HDRLightStudio5Connection.NotifFunc_HideClose += fHideClose;
-            try
-            {
-                Assert.Equal(OK, HDRLightStudio5Connection.MessageEXIT());
-                Assert.Contains("started=0", EditorUser.State);
-                Assert.Equal(1, nHideCloses);
-            }
-            finally
-            {
-                HDRLightStudio5Connection.NotifFunc_HideClose -= fHideClose;
-            }
+            Assert.Equal(1, HideClosesDuring(() => Assert.Equal(OK, HDRLightStudio5Connection.MessageEXIT())));
+            Assert.Contains("started=0", EditorUser.State);
         }
 
         [Fact]
@@ -103,6 +96,8 @@ namespace HDRLightStudio5.Tests
             string strSaved;
             Assert.Equal(OK, HDRLightStudio5Connection.MessageSAVE_PROJECT(out strSaved));
             Assert.Equal(strProject, strSaved);
+            // The text the editor handed out was given back.
+            Assert.Contains("handedout=0", EditorUser.State);
         }
 
         [Fact]

@@ -42,6 +42,7 @@ typedef int (*notif_payload)(const void *);
 
 static void *callbacks[HDRLS_NOTIF_THUMBNAIL + 1];
 static char *strings[2];
+static int handed_out; /* blocks handed out and not yet given back */
 
 /* the editor's texts, in the order HDRLSE_State names them */
 enum { HOST, BUILD, SETTINGS, HOST_ID, RENDERER_ID, PROJECT, SCENE, CAMERA, TEXT_COUNT };
@@ -93,6 +94,7 @@ int HDRLSC_Message(unsigned int msg, unsigned int value, void *data1, void *data
 {
     if (msg == HDRLS_MSG_FREE_HDRLS_ALLOCATED_MEMORY) {
         free(data1);
+        --handed_out;
         return HDRLS_OK;
     }
     if (msg == HDRLS_MSG_INIT) {
@@ -139,6 +141,7 @@ int HDRLSC_Message(unsigned int msg, unsigned int value, void *data1, void *data
     case HDRLS_MSG_SAVE_PROJECT:
         /* handed out; given back with HDRLS_MSG_FREE_HDRLS_ALLOCATED_MEMORY */
         *(char **)data1 = strdup(editor.text[PROJECT] ? editor.text[PROJECT] : "");
+        ++handed_out;
         return HDRLS_OK;
     case HDRLS_MSG_LOAD_SCENE_FILE:
         /* an empty path clears the scene */
@@ -177,13 +180,13 @@ int HDRLSE_Notify(unsigned int code, const void *payload)
     return ((notif_payload)callbacks[code])(payload);
 }
 
-/* one line: started, shown, version, proxy format, each text, and the last light paint */
+/* one line: started, shown, version, proxy format, memory handed out, each text, the last light paint */
 const char *HDRLSE_State(void)
 {
     static char state[16384];
     const light_paint *p = &editor.paint;
-    int n = snprintf(state, sizeof state, "started=%d shown=%d version=%u proxy=%u", editor.started,
-                     editor.shown, editor.version, editor.proxy_format);
+    int n = snprintf(state, sizeof state, "started=%d shown=%d version=%u proxy=%u handedout=%d",
+                     editor.started, editor.shown, editor.version, editor.proxy_format, handed_out);
     for (int i = 0; i < TEXT_COUNT && n < (int)sizeof state; ++i)
         n += snprintf(state + n, sizeof state - n, " %s=%s", text_names[i],
                       editor.text[i] ? editor.text[i] : "");
