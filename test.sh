@@ -6,7 +6,8 @@ cd "$(dirname "$0")"
 
 dotnet build HDRLightStudio5.sln -c Release -nologo -v q
 
-runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+runner="${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 results=TestResults/results.xml
 mkdir -p TestResults
 rm -f "$results"
