@@ -225,12 +225,7 @@ namespace Autodesk.Max
         void MapScreenToWorldRay(float sx, float sy, IRay ray);
     }
 
-    public interface IColor
-    {
-        float R { get; set; }
-        float G { get; set; }
-        float B { get; set; }
-    }
+    public interface IColor { }
 
     public interface IFPValue
     {
