@@ -1,5 +1,5 @@
 /*
- * STAND-IN for the lighting editor (HDR Light Studio 5), a separate program that can't be had
+ * STAND-IN for the lighting editor, a separate program that can't be had
  * here. Built by the build with gcc into libHDRLightStudio5Editor.so, which the library's
  * HDRLightStudio5.dll.config maps in under Mono for three native libraries it calls:
  *   - the editor's connection library (HDRLS5Connection.dll): HDRLSC_Message, HDRLSC_SetCallback;
