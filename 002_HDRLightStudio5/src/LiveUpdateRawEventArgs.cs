@@ -24,9 +24,9 @@ namespace HDRLightStudio5
 
         public void WriteToBitmap(WriteableBitmap writeableBitmap)
         {
-            // The buffer size and stride use 16 bytes per pixel, four 4-byte floats, so a 2x2
-            // bitmap needs a 32-byte stride.
-            writeableBitmap.WritePixels(new Int32Rect(0, 0, writeableBitmap.PixelWidth, writeableBitmap.PixelHeight), DataPointer, (Length * 16), writeableBitmap.PixelWidth * 16);
+            // The buffer holds Length 4-byte floats; the stride uses 16 bytes per pixel, four
+            // floats, so a 2x2 bitmap needs a 32-byte stride.
+            writeableBitmap.WritePixels(new Int32Rect(0, 0, writeableBitmap.PixelWidth, writeableBitmap.PixelHeight), DataPointer, (Length * 4), writeableBitmap.PixelWidth * 16);
         }
     }
 }
