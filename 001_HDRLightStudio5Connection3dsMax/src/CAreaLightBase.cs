@@ -152,12 +152,12 @@ namespace HDRLightStudio5Connection3dsMax
         }
 
         /// <summary>
-        /// Mixing in the reference hash means lights that are equal by ID can still hash
-        /// differently, so they do not group reliably in hashed collections.
+        /// Hashes the ID alone, as Equals compares it, so lights equal by ID group in hashed
+        /// collections.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ ((int) ID);
+            return ((int) ID);
         }
         #endregion
 

@@ -44,7 +44,8 @@ namespace HDRLightStudio5Connection3dsMax
                 return false;
             }
 
-            // A bitmap that is present but not enabled returns false and leaves strError unset.
+            if (!this.Plugin.I3dsMaxInterface.UseEnvironmentMap)
+                strError = "The global Scene Environment Map is not currently enabled.";
             return this.Plugin.I3dsMaxInterface.UseEnvironmentMap;
         }
 

@@ -32,9 +32,10 @@ namespace HDRLightStudio5Connection3dsMax
         string strSlotType = TheaSlot.ToString ();
 
         bool bActive = false;
-        // Only the IBL enable flag is checked here, whatever the slot, so a Background, Reflection
-        // or Refraction hook reports inactive whenever IBL is off.
-        if (!Plugin.ExecuteBooleanMaxScriptCommand (@"th_getIblEnable()", ref bActive))
+        // Each slot's own enable flag is checked, in the enum's order: IBL, Background, Reflection,
+        // Refraction.
+        string strEnableCommand = @"th_get" + new string[] { "Ibl", "Back", "Refle", "Refra" }[(int)TheaSlot] + @"Enable()";
+        if (!Plugin.ExecuteBooleanMaxScriptCommand (strEnableCommand, ref bActive))
                 return "<*** Internal Error ***>";
 
         if (!bActive)

@@ -282,10 +282,11 @@ namespace HDRLightStudio5Connection3dsMax
             if (itemCount == 0)
                 return;
 
-            Hdrls3dsMaxPlugin.SaveCurrentEnvHookSelectionToProject(false);
-
             if (PopulatingLists == false)
+            {
+                Hdrls3dsMaxPlugin.SaveCurrentEnvHookSelectionToProject(false);
                 SyncHdrlsToDialog();
+            }
         }
         /// <summary>
         /// Does nothing without a plugin or renderer. The details text comes from the renderer
@@ -626,11 +627,11 @@ namespace HDRLightStudio5Connection3dsMax
         /// </summary>
         private void PopulateEnvHookList()
         {
-            PopulatingLists = true;
-
             CRendererBase currentRenderer = Hdrls3dsMaxPlugin.CurrentRenderer;
             if (currentRenderer == null)
                 return;
+
+            PopulatingLists = true;
 
             // An empty hook list is shown as no ItemsSource at all. Either way the combo ends with
             // no selection when there are no hooks.
@@ -742,6 +743,7 @@ namespace HDRLightStudio5Connection3dsMax
             {
                 //Create Temp file
                 strFilepath = System.IO.Path.GetTempFileName();
+                System.IO.File.Delete(strFilepath); //only the unique name is used, not the empty .tmp file made for it
                 strFilepath = strFilepath.Remove(strFilepath.Length - 4); //remove the .tmp extension that gets automatically assigned
                 strFilepath += strExtension;
             }

@@ -164,6 +164,9 @@ namespace HDRLightStudio5Connection3dsMax
             if (Initialised)
                 return;
 
+            // ShutDown releases the interface, so a later StartUp takes it again.
+            this.I3dsMaxInterface = I3dsMaxGlobal.COREInterface14;
+
             //... register renderers
             SupportedRenderers.RegisterRenderer(new HDRLightStudio5Connection3dsMaxVRay.CRendererVRayRT(this));
             SupportedRenderers.RegisterRenderer(new HDRLightStudio5Connection3dsMaxVRay.CRendererVRayAdv(this));
@@ -195,7 +198,7 @@ namespace HDRLightStudio5Connection3dsMax
             m_cbFailSceneLoad = new GlobalDelegates.Delegate5(FailSceneLoad);
             // A failed load must clear the ignore flag set in PreSceneLoad, otherwise every later
             // renderer change would be silently dropped.
-            I3dsMaxGlobal.RegisterNotification(m_cbFailSceneLoad, null, SystemNotificationCode.FilelinkparamsLoadFailed);
+            I3dsMaxGlobal.RegisterNotification(m_cbFailSceneLoad, null, SystemNotificationCode.FileOpenFailed);
             m_cbNewScene = new GlobalDelegates.Delegate5(NewScene);
             // The same NewScene handler serves both a new scene and a reset, so lighting data is
             // cleared and the renderer re-read in either case.
@@ -252,7 +255,7 @@ namespace HDRLightStudio5Connection3dsMax
             if (m_cbPostSceneLoad != null)
                 I3dsMaxGlobal.UnRegisterNotification(m_cbPostSceneLoad, null, SystemNotificationCode.FilePostOpen);
             if (m_cbFailSceneLoad != null)
-                I3dsMaxGlobal.UnRegisterNotification(m_cbFailSceneLoad, null, SystemNotificationCode.FilelinkparamsLoadFailed);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbFailSceneLoad, null, SystemNotificationCode.FileOpenFailed);
             if (m_cbNewScene != null)
             {
                 I3dsMaxGlobal.UnRegisterNotification(m_cbNewScene, null, SystemNotificationCode.SystemPreNew);
@@ -674,8 +677,11 @@ namespace HDRLightStudio5Connection3dsMax
 
             // Callbacks and settings are only set up after a successful start; on failure the
             // error is shown and the failing code is returned.
-            if (HdrlsInitialised)
+            if (eReturn == eDllReturn.HDRLS_OK)
             {
+                // A start after a hide finds the earlier handlers still subscribed; they are
+                // removed first so that each editor event is handled once.
+                StopHDRLSCallbacks();
                 SetupHDRLSCallbacks();
 
                 //... check to see if custom 'temp render' directory is being used
@@ -718,9 +724,9 @@ namespace HDRLightStudio5Connection3dsMax
 
         public eDllReturn StopHdrLightstudio()
         {
-            // Only a visible editor is stopped; after a hide, shutdown returns NotInitialised
-            // without sending an exit.
-            if (!HdrlsVisible)
+            // Only a started editor is stopped; a hidden one is still sent the exit, and one never
+            // started returns NotInitialised.
+            if (!HdrlsInitialised)
                 return eDllReturn.HDRLS_NOT_INTIALISED;
 
             StopHDRLSCallbacks();

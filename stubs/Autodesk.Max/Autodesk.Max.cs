@@ -275,7 +275,7 @@ namespace Autodesk.Max
 
     public enum SystemNotificationCode
     {
-        RendererChanged, FilePreOpen, FilePostOpen, FilelinkparamsLoadFailed, SystemPreNew, SystemPostReset,
+        RendererChanged, FilePreOpen, FilePostOpen, FileOpenFailed, SystemPreNew, SystemPostReset,
         EnvironmentSettingChanged, EnvironmentSettingChanging, EnvironmentMapChanged, EnvironmentMapChanging,
         EnvironmentMapToAnimSwitch, EnvironmentMapFromAnimSwitch, EnvironmentMapOnOff, BackgroundAnimSwitchToggle,
         BackgroundMethodChanged, BackgroundImageChanged, BackgroundImageChanging, BackgroundColorChanged
