@@ -346,12 +346,12 @@ namespace HDRLightStudio5Connection3dsMax
         {
             // Returns false when the host cannot create an instance of this light class, for
             // example when the renderer providing it is absent.
-            IObject iarhitectural = (IObject)Hdrls3dsMaxPlugin.I3dsMaxInterface.CreateInstance( AreaLightClassSID, AreaLightClassID );
+            IObject iAreaLightObject = (IObject)Hdrls3dsMaxPlugin.I3dsMaxInterface.CreateInstance( AreaLightClassSID, AreaLightClassID );
 
-            if (iarhitectural == null)
+            if (iAreaLightObject == null)
                 return false;
 
-            SceneNode = Hdrls3dsMaxPlugin.I3dsMaxInterface.CreateObjectNode( iarhitectural );
+            SceneNode = Hdrls3dsMaxPlugin.I3dsMaxInterface.CreateObjectNode( iAreaLightObject );
             if (SceneNode == null)
                 return false;
 
@@ -368,8 +368,8 @@ namespace HDRLightStudio5Connection3dsMax
             if (SceneNode == null)
                 return false;
 
-            IINode deadyetundead = Hdrls3dsMaxPlugin.I3dsMaxInterface.GetINodeByName( SceneNodeName );
-            if ( deadyetundead != null )
+            IINode iNodeStillInScene = Hdrls3dsMaxPlugin.I3dsMaxInterface.GetINodeByName( SceneNodeName );
+            if ( iNodeStillInScene != null )
             {
                 // Wraps the deletion in an undo record so it can be undone as one step.
                 Hdrls3dsMaxPlugin.I3dsMaxGlobal.TheHold.Begin();

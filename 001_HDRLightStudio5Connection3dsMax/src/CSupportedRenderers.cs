@@ -15,7 +15,7 @@ namespace HDRLightStudio5Connection3dsMax
   {
     /* Construction/Destruction
      */
-    static private CSupportedRenderers m_Instance = new CSupportedRenderers();
+    static private CSupportedRenderers sm_Instance = new CSupportedRenderers();
     public CSupportedRenderers()
     {
     }
@@ -98,9 +98,9 @@ namespace HDRLightStudio5Connection3dsMax
 
     /* Attributes
      */
-    public static CSupportedRenderers Instance { get { return m_Instance; } }
+    public static CSupportedRenderers Instance { get { return sm_Instance; } }
 
-    List<CRendererBase> sm_SupportedRenderers = new List<CRendererBase>();
-    private List<CRendererBase> SupportedRenderers { get { return sm_SupportedRenderers; } }
+    List<CRendererBase> m_SupportedRenderers = new List<CRendererBase>();
+    private List<CRendererBase> SupportedRenderers { get { return m_SupportedRenderers; } }
   }
 }

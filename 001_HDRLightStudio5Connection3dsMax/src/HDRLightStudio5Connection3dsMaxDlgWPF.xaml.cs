@@ -577,17 +577,17 @@ namespace HDRLightStudio5Connection3dsMax
         /// </summary>
         private void UpdateAreaLightUI()
         {
-            bool bCurrentRendererSupportsAreaArrays = true;
+            bool bCurrentRendererSupportsAreaLights = true;
             if ((Hdrls3dsMaxPlugin == null) || (Hdrls3dsMaxPlugin.CurrentRenderer == null))
             {
-                bCurrentRendererSupportsAreaArrays = false;
+                bCurrentRendererSupportsAreaLights = false;
             }
             else
             {
-                bCurrentRendererSupportsAreaArrays = Hdrls3dsMaxPlugin.CurrentRenderer.SupportsAreaLights();
+                bCurrentRendererSupportsAreaLights = Hdrls3dsMaxPlugin.CurrentRenderer.SupportsAreaLights();
             }
 
-            if (bCurrentRendererSupportsAreaArrays == false)
+            if (bCurrentRendererSupportsAreaLights == false)
             {
                 labelAreaLight.Content = "Area Lights Unsupported";
 
@@ -600,10 +600,10 @@ namespace HDRLightStudio5Connection3dsMax
                 labelAreaLight.Content = "Area Lights";
 
                 //Area Light Support
-                bool bSupportsUnsupportedFeaturesCheck = Hdrls3dsMaxPlugin.CurrentRenderer.AreaLightUnsupportedFeatures();
+                bool bHasUnsupportedFeatures = Hdrls3dsMaxPlugin.CurrentRenderer.AreaLightUnsupportedFeatures();
                 bool bSupportsAlpha = Hdrls3dsMaxPlugin.CurrentRenderer.SupportsAlpha();
 
-                if (bSupportsUnsupportedFeaturesCheck)
+                if (bHasUnsupportedFeatures)
                 {
                     imgUnsupportedFeatures.Visibility = Visibility.Visible;
                     labelUnsupportedFeatures.Visibility = Visibility.Visible;

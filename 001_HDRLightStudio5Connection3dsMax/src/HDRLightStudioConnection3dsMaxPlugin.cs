@@ -58,8 +58,8 @@ namespace HDRLightStudio5Connection3dsMax
 
         public CHdrlsSceneData ProjectData
         {
-            get { return m_strProjectData; }
-            set { m_strProjectData = value; }
+            get { return m_ProjectData; }
+            set { m_ProjectData = value; }
         }
 
         string LastLoadedXml
@@ -117,7 +117,7 @@ namespace HDRLightStudio5Connection3dsMax
         bool m_HdrlsInitialised = false;
         bool m_bAreaLightWarningShown = false;
         bool m_bIgnoreHookChanges = false;
-        CHdrlsSceneData m_strProjectData = null;
+        CHdrlsSceneData m_ProjectData = null;
         string m_strLastLoadedXml = null;
         bool m_bIgnoreRendererChangeCallback = false;
 
@@ -140,18 +140,18 @@ namespace HDRLightStudio5Connection3dsMax
 
         IClass_ID m_iPhysicalCameraClassID = null;
         GlobalDelegates.Delegate5 m_cbRendererChanged = null;
-        GlobalDelegates.Delegate5 m_cbHooksPotentaillyChanged = null;
+        GlobalDelegates.Delegate5 m_cbHooksPotentiallyChanged = null;
         GlobalDelegates.Delegate5 m_cbPreSceneLoad = null;
         GlobalDelegates.Delegate5 m_cbPostSceneLoad = null;
         GlobalDelegates.Delegate5 m_cbFailSceneLoad = null;
         GlobalDelegates.Delegate5 m_cbNewScene = null;
 
-        public HDRLightStudioConnection3dsMaxPlugin(IGlobal m_iGlobal)
+        public HDRLightStudioConnection3dsMaxPlugin(IGlobal iGlobal)
         {
             Initialised = false;
 
-            this.I3dsMaxGlobal = m_iGlobal;
-            this.I3dsMaxInterface = m_iGlobal.COREInterface14;
+            this.I3dsMaxGlobal = iGlobal;
+            this.I3dsMaxInterface = iGlobal.COREInterface14;
 
             //... remove finalizer
             GC.SuppressFinalize(this);
@@ -181,7 +181,7 @@ namespace HDRLightStudio5Connection3dsMax
             SupportedRenderers.RegisterRenderer(new HDRLightStudio5Connection3dsMaxART.CRendererART(this));
 
             //... start up the HDRLS project data
-            m_strProjectData = new CHdrlsSceneData(this);
+            m_ProjectData = new CHdrlsSceneData(this);
 
             //... register for renderer change notification
             m_cbRendererChanged = new GlobalDelegates.Delegate5(RendererChanged);
@@ -205,22 +205,22 @@ namespace HDRLightStudio5Connection3dsMax
             I3dsMaxGlobal.RegisterNotification(m_cbNewScene, null, SystemNotificationCode.SystemPreNew);
             I3dsMaxGlobal.RegisterNotification(m_cbNewScene, null, SystemNotificationCode.SystemPostReset);
 
-            //... register for hook potentaillied changed notifications
-            m_cbHooksPotentaillyChanged = new GlobalDelegates.Delegate5(HooksPotentiallyChanged);
+            //... register for hook potentially changed notifications
+            m_cbHooksPotentiallyChanged = new GlobalDelegates.Delegate5(HooksPotentiallyChanged);
             // Any change to environment or background settings may add or remove environment
             // slots, so all of these codes route to one refresh handler.
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentSettingChanged);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentSettingChanging);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapChanged);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapChanging);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapToAnimSwitch);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapFromAnimSwitch);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapOnOff);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundAnimSwitchToggle);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundMethodChanged);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundImageChanged);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundImageChanging);
-            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundColorChanged);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentSettingChanged);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentSettingChanging);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapChanged);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapChanging);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapToAnimSwitch);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapFromAnimSwitch);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapOnOff);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundAnimSwitchToggle);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundMethodChanged);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundImageChanged);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundImageChanging);
+            I3dsMaxGlobal.RegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundColorChanged);
 
             // light paint?
             m_LightPaintCommandMode = new LightPaintCommandMode();
@@ -261,20 +261,20 @@ namespace HDRLightStudio5Connection3dsMax
                 I3dsMaxGlobal.UnRegisterNotification(m_cbNewScene, null, SystemNotificationCode.SystemPreNew);
                 I3dsMaxGlobal.UnRegisterNotification(m_cbNewScene, null, SystemNotificationCode.SystemPostReset);
             }
-            if (m_cbHooksPotentaillyChanged != null)
+            if (m_cbHooksPotentiallyChanged != null)
             {
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentSettingChanged);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentSettingChanging);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapChanged);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapChanging);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapToAnimSwitch);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapFromAnimSwitch);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.EnvironmentMapOnOff);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundAnimSwitchToggle);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundMethodChanged);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundImageChanged);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundImageChanging);
-                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentaillyChanged, null, SystemNotificationCode.BackgroundColorChanged);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentSettingChanged);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentSettingChanging);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapChanged);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapChanging);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapToAnimSwitch);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapFromAnimSwitch);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.EnvironmentMapOnOff);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundAnimSwitchToggle);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundMethodChanged);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundImageChanged);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundImageChanging);
+                I3dsMaxGlobal.UnRegisterNotification(m_cbHooksPotentiallyChanged, null, SystemNotificationCode.BackgroundColorChanged);
             }
 
             //... unregister exit handler

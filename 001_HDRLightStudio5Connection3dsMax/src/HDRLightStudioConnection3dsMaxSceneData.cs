@@ -21,7 +21,7 @@ namespace HDRLightStudio5Connection3dsMax
         [XmlIgnore]
         private HDRLightStudioConnection3dsMaxPlugin m_iMaxPlugin;
         [XmlElement("EnvHookHdrlsProjectData")]
-        private List<CHdrlsProjectData> m_strProjectData;
+        private List<CHdrlsProjectData> m_ProjectData;
         [XmlElement("UiData")]
         private CUiSettings m_UiSettings;
         [XmlIgnore]
@@ -33,21 +33,21 @@ namespace HDRLightStudio5Connection3dsMax
         /// </summary>
         public CHdrlsSceneData()
         {
-            m_strProjectData = new List<CHdrlsProjectData>();
+            m_ProjectData = new List<CHdrlsProjectData>();
 
             m_UiSettings = new CUiSettings();
         }
         public CHdrlsSceneData(HDRLightStudioConnection3dsMaxPlugin iMaxPlugin)
         {
             m_iMaxPlugin = iMaxPlugin;
-            m_strProjectData = new List<CHdrlsProjectData>();
+            m_ProjectData = new List<CHdrlsProjectData>();
 
             m_UiSettings = new CUiSettings();
         }
         public List<CHdrlsProjectData> ProjectData
         {
-            get { return m_strProjectData; }
-            set { m_strProjectData = value; }
+            get { return m_ProjectData; }
+            set { m_ProjectData = value; }
         }
         public CUiSettings UiSettings
         {
@@ -63,7 +63,7 @@ namespace HDRLightStudio5Connection3dsMax
         /// </summary>
         public void Reset()
         {
-            m_strProjectData.Clear();
+            m_ProjectData.Clear();
             m_UiSettings.Reset();
         }
         /// <summary>
@@ -188,7 +188,7 @@ namespace HDRLightStudio5Connection3dsMax
     public class CHdrlsProjectData
     {
         [XmlElement("Identifier")]
-        private string strNodeName;
+        private string strIdentifier;
         [XmlElement("HdrlsProjectData")]
         private string strProjectData;
 
@@ -201,8 +201,8 @@ namespace HDRLightStudio5Connection3dsMax
 
         public string NodeIdentifier
         {
-            get { return strNodeName; }
-            set { strNodeName = value; }
+            get { return strIdentifier; }
+            set { strIdentifier = value; }
         }
         public string ProjectData
         {

@@ -292,22 +292,22 @@ namespace HDRLightStudio5Connection3dsMax
     /// </summary>
     private int FindClosestCollision( List<CollisionData> collisions )
     {
-      int uClosestIndex = -1;
+      int iClosestIndex = -1;
 
       if( collisions.Count != 0 )
 			{
-        uClosestIndex = 0;
+        iClosestIndex = 0;
         for( int i = 1; i < collisions.Count; i++)
 				{
-          if( collisions[uClosestIndex].Distance > collisions[i].Distance)
+          if( collisions[iClosestIndex].Distance > collisions[i].Distance)
 					{
-            uClosestIndex = i;
+            iClosestIndex = i;
 					}
 				}
-      return uClosestIndex;
+      return iClosestIndex;
 			}
 
-      return uClosestIndex;
+      return iClosestIndex;
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace HDRLightStudio5Connection3dsMax
     /// Flag bits for the flags argument; Proc does not read them.
     /// </summary>
     const int MOUSE_SHIFT = 1;
-    const int MOUSE_CTRK = 2;
+    const int MOUSE_CTRL = 2;
     const int MOUSE_ALT = 4;
     const int MOUSE_LBUTTON = 8;
     const int MOUSE_MBUTTON = 16;

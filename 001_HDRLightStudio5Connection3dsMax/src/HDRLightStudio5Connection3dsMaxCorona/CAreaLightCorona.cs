@@ -38,7 +38,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
         /// <summary>
         /// 0x0C00 is 3072, the literal passed when the material is created.
         /// </summary>
-        private const SClass_ID sm_CoronaLightMaterialtSuperClassID = (SClass_ID)(0x0C00);
+        private const SClass_ID sm_CoronaLightMaterialSuperClassID = (SClass_ID)(0x0C00);
 
         private const uint sm_CoronaBitmapClassIDA = 0xABBA5784;
         private const uint sm_CoronaBitmapClassIDB = 0x65484244;
@@ -56,7 +56,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
         private const short sm_CoronaBitmapFilenameParamBlockID = 101;
 
         private const int sm_CoronaLightMaterialParamBlockID = 0;
-        private const short sm_CoronaLightMaterailIntensityParamBlockID = 110;
+        private const short sm_CoronaLightMaterialIntensityParamBlockID = 110;
         private const short sm_CoronaLightMaterialTexmapOnParamBlockID = 112;
         private const short sm_CoronaLightMaterialTexmapParamBlockID = 111;
         private const short sm_CoronaLightMaterialOpacityOnParamBlockID = 151;
@@ -155,7 +155,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
             }
 
             // Set the Intensity of the light to 1.0
-            if ( !m_iCoronaLightMaterial.GetParamBlock( sm_CoronaLightMaterialParamBlockID ).SetValue( sm_CoronaLightMaterailIntensityParamBlockID, Hdrls3dsMaxPlugin.I3dsMaxInterface.Time, 1.0f, 0 ) )
+            if ( !m_iCoronaLightMaterial.GetParamBlock( sm_CoronaLightMaterialParamBlockID ).SetValue( sm_CoronaLightMaterialIntensityParamBlockID, Hdrls3dsMaxPlugin.I3dsMaxInterface.Time, 1.0f, 0 ) )
             {
                 return false;
             }

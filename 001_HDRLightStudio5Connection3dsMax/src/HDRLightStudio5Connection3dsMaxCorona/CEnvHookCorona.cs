@@ -139,9 +139,9 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
                 return false;
             }
             // Either a Corona bitmap or a standard Bitmap is accepted here.
-            bool bOC = MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_CoronaBitmapClassID )
+            bool bValidBitmap = MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_CoronaBitmapClassID )
                 || MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_EnvTextureClassId );
-            if ( !bOC )
+            if ( !bValidBitmap )
             {
                 strError = "Corona Environment Texture is not a CoronaBitmap or standard Bitmap";
                 return false;

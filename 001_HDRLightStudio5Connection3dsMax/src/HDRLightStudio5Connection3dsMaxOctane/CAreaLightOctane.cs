@@ -65,7 +65,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxOctane
 		/// Parameter ids inside parameter block 0 of each Octane texmap; the RGB and alpha images
 		/// share the same ids because they are set the same way.
 		/// </summary>
-		private const short sm_OctaneDiffuseMaterailColourParamBlockID = 0x2B22;
+		private const short sm_OctaneDiffuseMaterialColourParamBlockID = 0x2B22;
 
 		private const int sm_OctaneTextureEmissionParamBlockID = 0;
 		private const short sm_OctaneTextureEmissionPowerParamBlockID = 0x2CD0;
@@ -204,7 +204,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxOctane
 			//// Set the default params for the Diffuse Material               /////
 			IColor iDiffuseColour = Hdrls3dsMaxPlugin.I3dsMaxGlobal.Color.Create(0.0F, 0.0F, 0.0F);
 			if (!m_iOctaneDiffuseMaterial.GetParamBlock(CAreaLightOctane.sm_OctaneDiffuseMaterialParamBlockID).SetValue(
-				CAreaLightOctane.sm_OctaneDiffuseMaterailColourParamBlockID,
+				CAreaLightOctane.sm_OctaneDiffuseMaterialColourParamBlockID,
 				Hdrls3dsMaxPlugin.I3dsMaxInterface.Time, iDiffuseColour, 0))
 			{
 				return false;
