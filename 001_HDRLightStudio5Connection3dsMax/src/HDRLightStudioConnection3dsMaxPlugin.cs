@@ -649,9 +649,9 @@ namespace HDRLightStudio5Connection3dsMax
         //... HDRLS functions
         public eDllReturn StartHdrLightStudio()
         {
-            // The first argument is a combined flag value passed as given to the connection
-            // library; the host string and build date identify this connection to the editor.
-            eDllReturn eReturn = HDRLightStudio5Connection.MessageINIT_EX(4 + 8 + 2 + 1, hostString, buildDate);
+            // The first argument is the connection version this plug-in speaks; the host string
+            // and build date identify this connection to the editor.
+            eDllReturn eReturn = HDRLightStudio5Connection.MessageINIT_EX((int)eHdrlsVersions.HDRLS_LIVE_V5_4, hostString, buildDate);
             if (eReturn != eDllReturn.HDRLS_OK)
             {
                 // failed to start

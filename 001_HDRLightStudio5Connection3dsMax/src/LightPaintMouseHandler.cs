@@ -51,7 +51,7 @@ namespace HDRLightStudio5Connection3dsMax
           iGlobalInstance = GlobalInterface.Instance;
           if( ( iGlobalInstance == null ) || ( iGlobalInstance.COREInterface14 == null ) )
 					{
-            return 0;
+            return RETURN_FALSE;
 					}
 
           IMaxInterface = iGlobalInstance.COREInterface14;

@@ -35,9 +35,6 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
 
         private const uint sm_CoronaLightMaterialClassIDA = 0x53B7717A;
         private const uint sm_CoronaLightMaterialClassIDB = 0x500D5093;
-        /// <summary>
-        /// 0x0C00 is 3072, the literal passed when the material is created.
-        /// </summary>
         private const SClass_ID sm_CoronaLightMaterialSuperClassID = (SClass_ID)(0x0C00);
 
         private const uint sm_CoronaBitmapClassIDA = 0xABBA5784;
@@ -134,7 +131,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
             // This gives the 1 x 1 base that PreTransformCalculation scales to 2 x 2.
             Hdrls3dsMaxPlugin.ExecuteMaxScriptScript( strMAXScript );
 
-            m_iCoronaLightMaterial = (IMtl)Hdrls3dsMaxPlugin.I3dsMaxInterface.CreateInstance( (SClass_ID)3072, Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create( sm_CoronaLightMaterialClassIDA, sm_CoronaLightMaterialClassIDB ) );
+            m_iCoronaLightMaterial = (IMtl)Hdrls3dsMaxPlugin.I3dsMaxInterface.CreateInstance( sm_CoronaLightMaterialSuperClassID, Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create( sm_CoronaLightMaterialClassIDA, sm_CoronaLightMaterialClassIDB ) );
             if ( m_iCoronaLightMaterial == null )
             {
                 return false;
@@ -231,8 +228,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
                 return false;
             }
 
-            // Block 0 here is the same block as sm_CoronaLightMaterialParamBlockID.
-            if ( !m_iCoronaLightMaterial.GetParamBlock( 0 ).SetValue( sm_CoronaLightMaterialCameraVisibleParamBlockID, Hdrls3dsMaxPlugin.I3dsMaxInterface.Time, VisibleToCamera ? 1 : 0, 0 ) )
+            if ( !m_iCoronaLightMaterial.GetParamBlock( sm_CoronaLightMaterialParamBlockID ).SetValue( sm_CoronaLightMaterialCameraVisibleParamBlockID, Hdrls3dsMaxPlugin.I3dsMaxInterface.Time, VisibleToCamera ? 1 : 0, 0 ) )
             {
                 return false;
             }
@@ -307,7 +303,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
             //  Y
 
 
-            iMatrix.RotateY( 3.1415927f );
+            iMatrix.RotateY( (float)Math.PI );
 
             // Combine the original matrix with the new matrix:
             WorldMatrix.MultiplyBy( iMatrix );

@@ -106,14 +106,10 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
             return new CAreaLightCorona( Hdrls3dsMaxPlugin );
         }
 
-        /// <summary>
-        /// This pair must stay equal to CAreaLightCorona.sm_AreaLightClassIDA/B and to the pair in
-        /// CRendererOctane.
-        /// </summary>
         protected override IClass_ID GetRendererAreaLightClassID()
         {
             // Set Plane object as class id used
-            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create( (uint)0x081F1DFC, (uint)0x77566F65 );
+            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create( CAreaLightCorona.sm_AreaLightClassIDA, CAreaLightCorona.sm_AreaLightClassIDB );
         }
     }
 }

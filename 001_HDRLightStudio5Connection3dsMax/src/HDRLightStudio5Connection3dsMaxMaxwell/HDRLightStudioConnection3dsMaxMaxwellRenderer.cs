@@ -64,7 +64,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxMaxwell
         }
         protected override IClass_ID GetRendererAreaLightClassID()
         {
-            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create(0x081F1DFC, 0x77566F65);
+            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create(CAreaLightMaxwell.sm_AreaLightClassIDA, CAreaLightMaxwell.sm_AreaLightClassIDB);
         }
     }
 

@@ -84,13 +84,10 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxOctane
             return new CAreaLightOctane( Hdrls3dsMaxPlugin );
         }
 
-        /// <summary>
-        /// This is the same plane pair used by CRendererCorona and CAreaLightCorona.
-        /// </summary>
         protected override IClass_ID GetRendererAreaLightClassID()
         {
             // Set Plane object as class id used
-            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create( (uint)0x081F1DFC, (uint)0x77566F65 );
+            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create( CAreaLightOctane.sm_AreaLightClassIDA, CAreaLightOctane.sm_AreaLightClassIDB );
         }
     }
 }

@@ -112,11 +112,9 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxThea
 
         protected override Autodesk.Max.IClass_ID GetRendererAreaLightClassID()
         {
-            // This matches the plane class id used by the Octane area light, so both renderers
-            // build their lights on the same object class.
             return this.Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create(
-                0x081F1DFC,
-                0x77566F65);
+                CAreaLightThea.sm_AreaLightClassIDA,
+                CAreaLightThea.sm_AreaLightClassIDB);
         }
     }
 }

@@ -220,7 +220,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxVRay
         protected override IClass_ID GetRendererAreaLightClassID()
         {
             // Our Area Light is a VRayLight of type Plane
-            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create(0x3c5575a1, 0x5fd602df);
+            return Hdrls3dsMaxPlugin.I3dsMaxGlobal.Class_ID.Create(CAreaLightVRay.sm_AreaLightClassIDA, CAreaLightVRay.sm_AreaLightClassIDB);
         }
     }
 }
