@@ -505,7 +505,6 @@ namespace HDRLightStudio5Connection3dsMax
 
             PreTransformCalculation();
 
-            IPoint3 Pos             = WorldPos;
             IPoint3 Scale           = Hdrls3dsMaxPlugin.I3dsMaxGlobal.Point3.Create( Size.X, Size.Y, 1.0f );
             IMatrix3 tempMatrix     = Hdrls3dsMaxPlugin.I3dsMaxGlobal.Matrix3.Create();
 
@@ -518,7 +517,7 @@ namespace HDRLightStudio5Connection3dsMax
             tempMatrix.RotateZ( Rotation.Z );
             WorldMatrix.MultiplyBy( tempMatrix );
             tempMatrix.IdentityMatrix();
-            tempMatrix.Translate( Pos );
+            tempMatrix.Translate( WorldPos );
             WorldMatrix.MultiplyBy( tempMatrix );
 
             SceneNode.SetNodeTM( Hdrls3dsMaxPlugin.I3dsMaxInterface.Time, WorldMatrix );

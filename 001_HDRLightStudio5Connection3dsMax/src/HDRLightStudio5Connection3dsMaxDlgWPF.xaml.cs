@@ -487,9 +487,7 @@ namespace HDRLightStudio5Connection3dsMax
                 // label reach the UI.
                 if (envHook.HasValidTextureBound(ref strErrorMsg) == false)
                 {
-                    string strEnvHookMsg = "Current environment hook [" + envHook.GetGuiDisplayName() + "] does not have a valid texture bound to it." + strErrorMsg;
                     bEnvHookReady = false;
-
                 }
                 else
                 {
@@ -601,7 +599,6 @@ namespace HDRLightStudio5Connection3dsMax
 
                 //Area Light Support
                 bool bHasUnsupportedFeatures = Hdrls3dsMaxPlugin.CurrentRenderer.AreaLightUnsupportedFeatures();
-                bool bSupportsAlpha = Hdrls3dsMaxPlugin.CurrentRenderer.SupportsAlpha();
 
                 if (bHasUnsupportedFeatures)
                 {

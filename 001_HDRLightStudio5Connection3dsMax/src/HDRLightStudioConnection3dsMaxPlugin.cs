@@ -978,14 +978,13 @@ namespace HDRLightStudio5Connection3dsMax
         /// </summary>
         void FindNodesOfType(IINode curNode, IClass_ID classIDToMatch, ref List<IINode> rNodeList)
         {
-            IClass_ID curNodeClassID = ((IAnimatable)curNode).ClassID;
             IObjectState cIObjectState = curNode.EvalWorldState(0, true);
             if (cIObjectState != null)
             {
                 IObject iObject = cIObjectState.Obj;
                 if (iObject != null)
                 {
-                    IClass_ID curObjectID = ((IAnimatable)iObject).ClassID;
+                    IClass_ID curObjectID = iObject.ClassID;
                     if (MatchClassID(curObjectID, classIDToMatch))
                         rNodeList.Add(curNode);
                 }
@@ -1426,7 +1425,7 @@ namespace HDRLightStudio5Connection3dsMax
                 }
 
                 // export to .obj
-                uint iSelectedUint = (uint)(bSelectedOnly ? 1 : 0);
+                uint iSelectedUint = bSelectedOnly ? 1u : 0u;
                 if (!I3dsMaxInterface.ExportToFile(strExportFileName, true, iSelectedUint, null))
                 {
                     strErrorMessage = "Failed to export scene to \"" + strExportFileName + "\"";

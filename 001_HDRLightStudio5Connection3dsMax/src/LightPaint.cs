@@ -96,7 +96,7 @@ namespace HDRLightStudio5Connection3dsMax
         IViewExp iViewExp = this.m_3DSMaxPlugin.I3dsMaxInterface.GetViewExp( vpt );
 
         IRay iWorldRay = this.m_3DSMaxPlugin.I3dsMaxGlobal.Ray.Create();
-        iViewExp.MapScreenToWorldRay( (float) p.X, (float) p.Y, iWorldRay );
+        iViewExp.MapScreenToWorldRay( p.X, p.Y, iWorldRay );
 
         // A default CollisionData has null position and normal; ProcessLightPaintInput then sends
         // a zero world position.

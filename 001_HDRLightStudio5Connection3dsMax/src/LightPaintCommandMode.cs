@@ -48,13 +48,10 @@ namespace HDRLightStudio5Connection3dsMax
     public override void EnterMode()
     {
       IGlobal iGlobalInstance = null;
-      IInterface IMaxInterface = null;
 
       iGlobalInstance = GlobalInterface.Instance;
       if( ( iGlobalInstance == null ) || ( iGlobalInstance.COREInterface14 == null) )
         return;
-
-      IMaxInterface = iGlobalInstance.COREInterface14;
 
       if( this.LightPaintEnterEvent != null)
 			{
@@ -65,13 +62,10 @@ namespace HDRLightStudio5Connection3dsMax
     public override void ExitMode()
     {
       IGlobal iGlobalInstance = null;
-      IInterface IMaxInterface = null;
 
       iGlobalInstance = GlobalInterface.Instance;
       if( ( iGlobalInstance == null ) || ( iGlobalInstance.COREInterface14 == null) )
         return;
-
-      IMaxInterface = iGlobalInstance.COREInterface14;
 
       if( this.LightPaintExitEvent != null)
 			{
@@ -95,8 +89,7 @@ namespace HDRLightStudio5Connection3dsMax
     /// </summary>
     public override IMouseCallBack MouseProc( IntPtr numPoints )
     {
-      Int32 iValue = (Int32) 1;
-      numPoints = new IntPtr(iValue);
+      numPoints = new IntPtr(1);
 
       return MouseHandler;
     }

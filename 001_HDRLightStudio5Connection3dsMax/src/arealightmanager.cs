@@ -42,7 +42,7 @@ namespace HDRLightStudio5Connection3dsMax
         internal CAreaLightOrphan FindOrphanLight( uint nLightID )
         {
             return m_vecOrphanLights.Find( delegate( CAreaLightOrphan light ) {
-                return ( (CAreaLightBase)light == nLightID );
+                return ( light == nLightID );
             } );
         }
 
@@ -140,7 +140,6 @@ namespace HDRLightStudio5Connection3dsMax
             {
                 // When an existing light matches, the passed object is not stored or used, and the
                 // existing light is updated in its place.
-                cAreaLightBase = null;
                 cAreaLightBase = cFoundLight;
                 // The update's result is ignored, so this path always reports success.
                 cAreaLightBase.UpdateFromCreated(cLightCreated);

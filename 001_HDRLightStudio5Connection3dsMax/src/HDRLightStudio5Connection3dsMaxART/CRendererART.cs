@@ -21,7 +21,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxART
         internal static string m_strARTSettings = "";
 
         protected static uint sm_RendererClassIdA = 2980325325;
-        protected static uint sm_RendererClassIdB = (uint)2688898415;
+        protected static uint sm_RendererClassIdB = 2688898415;
 
         #endregion
 

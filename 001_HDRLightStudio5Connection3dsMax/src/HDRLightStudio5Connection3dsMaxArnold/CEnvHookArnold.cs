@@ -64,7 +64,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
         public override string ToString()
         {
             // The label reads the texmap at time 0, like the scan, and shows its name.
-            ITexmap iTexmap = HookObject.GetParamBlock( (int)CRendererArnold.ArnoldLightParamBlockID ).GetTexmap( CRendererArnold.ArnoldLightTexmapParamID, 0, 0 );
+            ITexmap iTexmap = HookObject.GetParamBlock( CRendererArnold.ArnoldLightParamBlockID ).GetTexmap( CRendererArnold.ArnoldLightTexmapParamID, 0, 0 );
             if ( iTexmap == null )
             {
                 return GetGuiDisplayName() + " - <NoTextureBound>";
@@ -79,7 +79,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
         /// </summary>
         public override bool HasValidTextureBound( ref string strError )
         {
-            IIParamBlock2 iParamBlock = HookObject.GetParamBlock( (int)CRendererArnold.ArnoldLightParamBlockID );
+            IIParamBlock2 iParamBlock = HookObject.GetParamBlock( CRendererArnold.ArnoldLightParamBlockID );
             if ( iParamBlock == null )
             {
                 return false;
@@ -98,7 +98,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
                     // Check if a valid BitmapTex is set:
                     //
                     ITexmap iTexmap = iParamBlock.GetTexmap( CRendererArnold.ArnoldLightTexmapParamID, 0, 0 );
-                    if ( iTexmap != null && MatchClassID( ( (IAnimatable)iTexmap ).ClassID, CRendererArnold.BitmapClassID ) )
+                    if ( iTexmap != null && MatchClassID( iTexmap.ClassID, CRendererArnold.BitmapClassID ) )
                     {
                         // Texmap bound to the LAT/LONG Texmap input -- OK
                         return true;

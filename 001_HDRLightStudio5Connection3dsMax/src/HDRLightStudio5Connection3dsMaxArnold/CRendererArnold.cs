@@ -28,7 +28,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
         /// change together.
         /// </summary>
         protected static uint sm_RendererClassIdA = 2980329694;
-        protected static uint sm_RendererClassIdB = (uint)2688902778;
+        protected static uint sm_RendererClassIdB = 2688902778;
 
         #endregion
 
@@ -45,12 +45,12 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
         /// UpdateEnvHookTexture and by CEnvHookArnold.HasValidTextureBound. A change here moves all
         /// three at once.
         /// </summary>
-        protected static short sm_ArnoldLightParamBlockID = (short)0;
-        protected static short sm_ArnoldLightTexmapEnabledParamID = (short)46;
-        protected static short sm_ArnoldLightTexmapParamID = (short)47;
-        protected static short sm_ArnoldLightShapeTypeParamID = (short)18;
-        protected static short sm_ArnoldLightFormatParamID = (short)45;
-        protected static short sm_ArnoldLightResolutionParamID = (short)44;
+        protected static short sm_ArnoldLightParamBlockID = 0;
+        protected static short sm_ArnoldLightTexmapEnabledParamID = 46;
+        protected static short sm_ArnoldLightTexmapParamID = 47;
+        protected static short sm_ArnoldLightShapeTypeParamID = 18;
+        protected static short sm_ArnoldLightFormatParamID = 45;
+        protected static short sm_ArnoldLightResolutionParamID = 44;
         protected static IClass_ID sm_BitmapClassID;
 
         #endregion
@@ -101,8 +101,8 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
         public CRendererArnold( HDRLightStudioConnection3dsMaxPlugin cHdrlsPlugin )
             : base( "Arnold", cHdrlsPlugin.I3dsMaxGlobal.Class_ID.Create( sm_RendererClassIdA, sm_RendererClassIdB ), "Arnold", RendererSupport.ActiveAndProduction, m_strArnoldSettings, cHdrlsPlugin )
         {
-            sm_ArnoldLightClassID = cHdrlsPlugin.I3dsMaxGlobal.Class_ID.Create( (uint)0x6705F00D, (uint)0xCA131D05 );
-            sm_BitmapClassID = cHdrlsPlugin.I3dsMaxGlobal.Class_ID.Create( (uint)0x240, (uint)0 );
+            sm_ArnoldLightClassID = cHdrlsPlugin.I3dsMaxGlobal.Class_ID.Create( 0x6705F00D, 0xCA131D05 );
+            sm_BitmapClassID = cHdrlsPlugin.I3dsMaxGlobal.Class_ID.Create( 0x240, 0 );
         }
 
         /// <summary>
@@ -164,12 +164,12 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
                 {
                     // The class ID comes from the evaluated world-state object, not from the node,
                     // so modifiers on the stack are already applied.
-                    IClass_ID cid = ( (IAnimatable)iObject ).ClassID;
+                    IClass_ID cid = iObject.ClassID;
 
                     // check if this is an Arnold Light Node...
                     if ( MatchClassID( cid, sm_ArnoldLightClassID ) )
                     {
-                        IIParamBlock2 iParamBlock = ( (IAnimatable)iObject ).GetParamBlock( (int)sm_ArnoldLightParamBlockID );
+                        IIParamBlock2 iParamBlock = iObject.GetParamBlock( sm_ArnoldLightParamBlockID );
                         if ( iParamBlock != null )
                         {
                             // All parameters are read at time 0, not at the current slider time.
@@ -193,7 +193,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
                                         // Only a standard Bitmap qualifies, because
                                         // UpdateEnvHookTexture rewrites the file name through
                                         // IBitmapTex.
-                                        if ( iTexmap != null && MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_BitmapClassID ) )
+                                        if ( iTexmap != null && MatchClassID( iTexmap.ClassID, sm_BitmapClassID ) )
                                         {
                                             // Create a new Arnold Light EnvHook
                                             CEnvHookArnold cEnvHook = new CEnvHookArnold( iObject, iNode, cHdrlsPlugin );
@@ -239,7 +239,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
                 // We will update it directly
 
                 // Get the TexMap of the Light
-                IIParamBlock2 iParamBlock = ( (IAnimatable)hookArnold.HookObject ).GetParamBlock( (int)ArnoldLightParamBlockID );
+                IIParamBlock2 iParamBlock = hookArnold.HookObject.GetParamBlock( ArnoldLightParamBlockID );
                 // The light may have changed since the scan, so the block and texmap are fetched
                 // again rather than cached. A mismatch returns silently.
                 if ( iParamBlock == null )
@@ -251,13 +251,13 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxArnold
                 ITexmap iTexmap = iParamBlock.GetTexmap( ArnoldLightTexmapParamID, 0, 0 );
                 // The Bitmap class check is repeated because the texmap may have been swapped
                 // since the hook was created.
-                if ( iTexmap == null || !MatchClassID( ( (IAnimatable)iTexmap ).ClassID, BitmapClassID ) )
+                if ( iTexmap == null || !MatchClassID( iTexmap.ClassID, BitmapClassID ) )
                 {
                     return;
                 }
                 // IBitmapTex is reached through the texmap's reference target, not by casting the
                 // texmap itself.
-                IBitmapTex iBitmapTex = ( (IISubMap)iTexmap ).RefTarget as IBitmapTex;
+                IBitmapTex iBitmapTex = iTexmap.RefTarget as IBitmapTex;
 
                 // Set the custom filename
                 iBitmapTex.SetMapName( strNewFilename, false );

@@ -21,7 +21,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
         public CEnvHookCoronaStd( HDRLightStudioConnection3dsMaxPlugin plugin )
             : base( plugin )
         {
-            sm_CoronaBitmapClassID = plugin.I3dsMaxGlobal.Class_ID.Create( (uint)0xABBA5784, (uint)0x65484244 );
+            sm_CoronaBitmapClassID = plugin.I3dsMaxGlobal.Class_ID.Create( 0xABBA5784, 0x65484244 );
         }
 
         public override string UniqueIdentifier()
@@ -54,7 +54,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
 
             // Check this is a Corona bitmap
             //
-            if ( MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_CoronaBitmapClassID ) )
+            if ( MatchClassID( iTexmap.ClassID, sm_CoronaBitmapClassID ) )
                 return true;
 
             // Default baseclass requirement is a an Envtexture
@@ -76,7 +76,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
         {
             // 576 is the same value as the 0x240 used for the Bitmap class ID in CRendererArnold.
             sm_EnvTextureClassId = plugin.I3dsMaxGlobal.Class_ID.Create( 576, 0 );
-            sm_CoronaBitmapClassID = plugin.I3dsMaxGlobal.Class_ID.Create( (uint)0xABBA5784, (uint)0x65484244 );
+            sm_CoronaBitmapClassID = plugin.I3dsMaxGlobal.Class_ID.Create( 0xABBA5784, 0x65484244 );
         }
 
         /// <summary>
@@ -139,8 +139,8 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
                 return false;
             }
             // Either a Corona bitmap or a standard Bitmap is accepted here.
-            bool bValidBitmap = MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_CoronaBitmapClassID )
-                || MatchClassID( ( (IAnimatable)iTexmap ).ClassID, sm_EnvTextureClassId );
+            bool bValidBitmap = MatchClassID( iTexmap.ClassID, sm_CoronaBitmapClassID )
+                || MatchClassID( iTexmap.ClassID, sm_EnvTextureClassId );
             if ( !bValidBitmap )
             {
                 strError = "Corona Environment Texture is not a CoronaBitmap or standard Bitmap";

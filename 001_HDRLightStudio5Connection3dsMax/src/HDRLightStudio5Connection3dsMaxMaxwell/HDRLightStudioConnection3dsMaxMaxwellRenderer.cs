@@ -93,8 +93,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxMaxwell
         /// </summary>
         public override string ToString()
         {
-            string str;
-            str = this.MaxwellSlot.ToString();
+            string str = this.MaxwellSlot.ToString();
 
             bool bActive = false;
             if (Plugin.ExecuteBooleanMaxScriptCommand("renderers.current.ibeActivate", ref bActive) == false)
@@ -116,18 +115,12 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxMaxwell
         /// </summary>
         public override string UniqueIdentifier()
         {
-            string str;
-            str = "Maxwell" + this.MaxwellSlot.ToString() + "GlobalEnvTexture";
-
-            return str;
+            return "Maxwell" + this.MaxwellSlot.ToString() + "GlobalEnvTexture";
         }
 
         public override string GetGuiDisplayName()
         {
-            string str;
-            str = "Maxwell " + this.MaxwellSlot.ToString() + " Environment Texture";
-
-            return str;
+            return "Maxwell " + this.MaxwellSlot.ToString() + " Environment Texture";
         }
 
         /// <summary>
@@ -559,9 +552,9 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxMaxwell
             // scaling it to be 2,2,1 (the required dimensions of the plane physical shape) then
             // rotating the resulting plane to face down
             // (in Maxwell Render reverse hemisphere happens with -ve y axis)
-            IPoint3 i3PlanarScale = Hdrls3dsMaxPlugin.I3dsMaxGlobal.Point3.Create((float)2.0f,
-                                                            (float)2.0f,
-                                                            (float)1.0f);
+            IPoint3 i3PlanarScale = Hdrls3dsMaxPlugin.I3dsMaxGlobal.Point3.Create(2.0f,
+                                                            2.0f,
+                                                            1.0f);
             IMatrix3 iScaleTransform = Hdrls3dsMaxPlugin.I3dsMaxGlobal.Matrix3.Create();
             iScaleTransform.IdentityMatrix();
             // Scales the unit light to a 2 x 2 x 1 plane.

@@ -22,7 +22,7 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxOctane
         internal static string m_strOctaneSettings = "<?xml version=\"1.0\"?><HDRLSSettings><HDRLSSetting>area_light_file_set,rgba</HDRLSSetting><HDRLSSetting>area_light_format,exr</HDRLSSetting></HDRLSSettings>";
 
         protected static uint sm_RendererClassIdA = 2717442453;
-        protected static uint sm_RendererClassIdB = (uint)1319335807;
+        protected static uint sm_RendererClassIdB = 1319335807;
 
         #endregion
 

@@ -89,21 +89,21 @@ namespace HDRLightStudio5Connection3dsMax
         if (!(m_iTheaMaterial.GetParamBlock(sm_TheaMaterialClippingParamBlockID).SetValue (
                                                                                             sm_TheaMaterialClippingClippingEnabledParamBlockID,
                                                                                             Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                            (int)1,
+                                                                                            1,
                                                                                             0)))
           return false;
 
         if (!(m_iTheaMaterial.GetParamBlock(sm_TheaMaterialClippingParamBlockID).SetValue (
                                                                                             sm_TheaMaterialClippingSoftClippingParamBlockID,
                                                                                             Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                            (int)1,
+                                                                                            1,
                                                                                             0)))
           return false;
 
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialClippingParamBlockID).SetValue (
                                                                                             sm_TheaMaterialClippingTextureParamBlockID,
                                                                                             Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                            (ITexmap)m_iClippingBitmap,
+                                                                                            m_iClippingBitmap,
                                                                                             0)))
           return false;
 
@@ -111,7 +111,7 @@ namespace HDRLightStudio5Connection3dsMax
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialEmittanceParamBlockID).SetValue (
                                                                                               sm_TheaMaterialEmittanceEmittanceEnabledParamBlockID,
                                                                                               Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                              (int)1,
+                                                                                              1,
                                                                                               0)))
           return false;
 
@@ -119,14 +119,14 @@ namespace HDRLightStudio5Connection3dsMax
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialEmittanceParamBlockID).SetValue (
                                                                                               sm_TheaMaterialEmittanceEmittanceTypeParamBlockID,
                                                                                               Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                              (int)1,
+                                                                                              1,
                                                                                               0)))
           return false;
 
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialEmittanceParamBlockID).SetValue (
                                                                                               sm_TheaMaterialEmittanceTextureParamBlockID,
                                                                                               Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                              (ITexmap)m_iEmittanceBitmap,
+                                                                                              m_iEmittanceBitmap,
                                                                                               0)))
           return false;
 
@@ -135,21 +135,21 @@ namespace HDRLightStudio5Connection3dsMax
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialEmittanceParamBlockID).SetValue (
                                                                                               sm_TheaMaterialEmittancePowerTypeParamBlockID,
                                                                                               Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                              (int)9,
+                                                                                              9,
                                                                                               0)))
           return false;
 
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialEmittanceParamBlockID).SetValue (
                                                                                               sm_TheaMaterialEmittancePowerUnitsParamBlockID,
                                                                                               Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                              (float)1.0,
+                                                                                              1.0f,
                                                                                               0)))
           return false;
 
         if (!(m_iTheaMaterial.GetParamBlock (sm_TheaMaterialEmittanceParamBlockID).SetValue (
                                                                                               sm_TheaMaterialEmittanceEfficacyParamBlockID,
                                                                                               Hdrls3dsMaxPlugin.I3dsMaxInterface.Time,
-                                                                                              (float)100.0,
+                                                                                              100.0f,
                                                                                               0)))
           return false;
 

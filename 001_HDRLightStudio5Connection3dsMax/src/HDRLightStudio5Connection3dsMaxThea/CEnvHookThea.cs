@@ -48,14 +48,12 @@ namespace HDRLightStudio5Connection3dsMax
       {
         // Built from the enum name, e.g. "TheaIBLGlobalEnvTexture"; renaming a member changes the
         // identifier.
-        string strUID = (@"Thea" + TheaSlot.ToString () + "GlobalEnvTexture");
-        return strUID;
+        return @"Thea" + TheaSlot.ToString () + "GlobalEnvTexture";
       }
 
       public override string GetGuiDisplayName()
       {
-        string strDisplayName = (@"Thea " + TheaSlot.ToString () + " Environment Texture");
-        return strDisplayName;
+        return @"Thea " + TheaSlot.ToString () + " Environment Texture";
       }
 
 

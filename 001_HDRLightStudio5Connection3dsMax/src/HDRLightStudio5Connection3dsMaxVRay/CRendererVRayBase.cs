@@ -142,10 +142,6 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxVRay
         /// <param name="plugin">the 3ds Max plugin</param>
         public void PopulateEnvHooks(IINode iNode, HDRLightStudioConnection3dsMaxPlugin plugin)
         {
-            IClass_ID testClassId = iNode.ClassID;
-            string strClassNameDebug = iNode.ClassName;
-            uint testSuperClassId = iNode.SuperClassID;
-
             // Evaluated at time 0, so a light that changes type or shape over time is judged by
             // its first frame.
             IObjectState objState = iNode.EvalWorldState(0, true);
