@@ -14,8 +14,8 @@ rm -f "$results"
 rc=0
 # -noshadow: the library finds the editor's stand-in beside itself, not in a shadow copy.
 mono "$runner" \
-    002_HDRLightStudio5/tests/bin/Release/net48/HDRLightStudio5.Tests.dll \
-    001_HDRLightStudio5Connection3dsMax/tests/bin/Release/net48/HDRLightStudio5Connection3dsMax.Tests.dll \
+    HDRLightStudio5/tests/bin/Release/net48/HDRLightStudio5.Tests.dll \
+    HDRLightStudio5Connection3dsMax/tests/bin/Release/net48/HDRLightStudio5Connection3dsMax.Tests.dll \
     -noshadow -xml "$results" || rc=$?
 
 [ -f "$results" ] || { echo "the test runner wrote no result" >&2; exit 1; }
