@@ -17,7 +17,8 @@ namespace HDRLightStudio5Connection3dsMax.HDRLightStudio5Connection3dsMaxCorona
         #region Public Statics
 
         /// <summary>
-        /// This must match GetRendererAreaLightClassID in CRendererCorona and CRendererOctane.
+        /// CRendererCorona.GetRendererAreaLightClassID reads this pair; CAreaLightOctane holds the same
+        /// values.
         /// </summary>
         public const uint sm_AreaLightClassIDA = 0x081F1DFC;
         public const uint sm_AreaLightClassIDB = 0x77566F65;
